@@ -31,4 +31,9 @@ namespace Microsoft.Office.Interop.Excel
         [MethodImpl(MethodImplOptions.InternalCall), DispId(0x12e)]
         void Quit();
     }
+
+    [ComImport, TypeIdentifier, Guid("000208DA-0000-0000-C000-000000000046")]
+    public interface Workbook
+    {
+    }
 }

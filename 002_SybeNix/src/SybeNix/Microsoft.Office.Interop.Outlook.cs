@@ -120,4 +120,61 @@ namespace Microsoft.Office.Interop.Outlook
         [MethodImpl(MethodImplOptions.InternalCall), DispId(0x68)]
         void SaveAsFile([In, MarshalAs(UnmanagedType.BStr)] string Path);
     }
+
+    [ComImport, TypeIdentifier, Guid("00063001-0000-0000-C000-000000000046")]
+    public interface Application : _Application
+    {
+    }
+
+    [ComImport, TypeIdentifier, Guid("00063002-0000-0000-C000-000000000046")]
+    public interface NameSpace : _NameSpace
+    {
+    }
+
+    [ComImport, TypeIdentifier, Guid("00063040-0000-0000-C000-000000000046")]
+    public interface Folders : _Folders
+    {
+    }
+
+    [ComImport, TypeIdentifier, Guid("00063003-0000-0000-C000-000000000046")]
+    public interface Explorer
+    {
+        [DispId(0xf00b)]
+        NameSpace Session { [MethodImpl(MethodImplOptions.InternalCall), DispId(0xf00b)][return: MarshalAs(UnmanagedType.Interface)] get; }
+    }
+
+    [ComImport, TypeIdentifier, Guid("00063041-0000-0000-C000-000000000046")]
+    public interface Items : IEnumerable
+    {
+        [DispId(80)]
+        int Count { [MethodImpl(MethodImplOptions.InternalCall), DispId(80)] get; }
+        [MethodImpl(MethodImplOptions.InternalCall), DispId(0x56)]
+        [return: MarshalAs(UnmanagedType.IDispatch)]
+        object GetFirst();
+        [MethodImpl(MethodImplOptions.InternalCall), DispId(100)]
+        [return: MarshalAs(UnmanagedType.Interface)]
+        Items Restrict([In, MarshalAs(UnmanagedType.BStr)] string Filter);
+    }
+
+    [ComImport, TypeIdentifier, Guid("00063034-0000-0000-C000-000000000046")]
+    public interface MailItem
+    {
+        [DispId(0xf815)]
+        Attachments Attachments { [MethodImpl(MethodImplOptions.InternalCall), DispId(0xf815)][return: MarshalAs(UnmanagedType.Interface)] get; }
+        [DispId(0x9100)]
+        string Body { [MethodImpl(MethodImplOptions.InternalCall), DispId(0x9100)][return: MarshalAs(UnmanagedType.BStr)] get; [MethodImpl(MethodImplOptions.InternalCall), DispId(0x9100)][param: In, MarshalAs(UnmanagedType.BStr)] set; }
+        [DispId(0xe06)]
+        DateTime ReceivedTime { [MethodImpl(MethodImplOptions.InternalCall), DispId(0xe06)] get; }
+        [DispId(0x37)]
+        string Subject { [MethodImpl(MethodImplOptions.InternalCall), DispId(0x37)][return: MarshalAs(UnmanagedType.BStr)] get; [MethodImpl(MethodImplOptions.InternalCall), DispId(0x37)][param: In, MarshalAs(UnmanagedType.BStr)] set; }
+        [DispId(0xe04)]
+        string To { [MethodImpl(MethodImplOptions.InternalCall), DispId(0xe04)][return: MarshalAs(UnmanagedType.BStr)] get; [MethodImpl(MethodImplOptions.InternalCall), DispId(0xe04)][param: In, MarshalAs(UnmanagedType.BStr)] set; }
+        [MethodImpl(MethodImplOptions.InternalCall), DispId(0xf04a)]
+        void Delete();
+        [MethodImpl(MethodImplOptions.InternalCall), DispId(0xf034)]
+        [return: MarshalAs(UnmanagedType.IDispatch)]
+        object Move([In, MarshalAs(UnmanagedType.Interface)] MAPIFolder DestFldr);
+        [MethodImpl(MethodImplOptions.InternalCall), DispId(0xf075)]
+        void Send();
+    }
 }
