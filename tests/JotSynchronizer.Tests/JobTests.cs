@@ -153,5 +153,22 @@ namespace JotSynchronizer.Tests
             Assert.Contains("CREATE TABLE [dbo].[TBL_DTL_DATA_SYNCH](", script);
             Assert.Contains("PRIMARY KEY CLUSTERED", script);
         }
+
+        [Fact]
+        public void FullBackupTakesTheVesselsBackupsOnTheConfiguredServer()
+        {
+            JotDatabase.Reset(0);
+            using (JotSynchronizer form = new JotSynchronizer())
+            {
+                form.Show();
+                Answering(DialogResult.Yes, () => Call(form, "btnDBfullBackup_Click", null, EventArgs.Empty));
+            }
+            string[] log = File.ReadAllLines(Path.Combine(JotDatabase.Sync("Log"), DateTime.Today.ToString("yyyyMMdd") + ".txt"));
+            int vessel = Array.FindIndex(log, line => line.EndsWith(" : VSL1"));
+            Assert.EndsWith(" : 127.0.0.1,1433", log[vessel + 1]);
+            // sqlcmd.exe can't run here: each backup logs its command line with the failure
+            Assert.Contains(log, line => line.Contains("-S \"127.0.0.1,1433\" -Q \"BACKUP DATABASE JOTSHIP TO DISK") && line.Contains("Cannot find"));
+            Assert.Contains(log, line => line.Contains("-S \"127.0.0.1,1433\" -Q \"BACKUP DATABASE Jot_Synch TO DISK") && line.Contains("Cannot find"));
+        }
     }
 }
