@@ -92,9 +92,6 @@ namespace SybeNix
         private static extern int MAPILogon(IntPtr hwnd, string profileName, string password, int flags, int reserved, out IntPtr session);
 
         [DllImport("MAPI32.DLL", CharSet = CharSet.Ansi)]
-        private static extern int MAPILogoff(IntPtr session, IntPtr hwnd, int flags, int reserved);
-
-        [DllImport("MAPI32.DLL", CharSet = CharSet.Ansi)]
         private static extern int MAPIFindNext(IntPtr session, IntPtr hwnd, string messageType, string seedMessageID, int flags, int reserved, StringBuilder messageID);
 
         [DllImport("MAPI32.DLL", CharSet = CharSet.Ansi)]
@@ -124,25 +121,9 @@ namespace SybeNix
         public bool Logon(IntPtr hwnd)
         {
             winHandle = hwnd;
-            Logoff();
             lastError = MAPILogon(hwnd, null, null, MAPI_LOGON_UI | MAPI_NEW_SESSION, 0, out session);
             if (lastError != SUCCESS_SUCCESS) session = IntPtr.Zero;
             return lastError == SUCCESS_SUCCESS;
-        }
-
-        private void Logoff()
-        {
-            if (session != IntPtr.Zero)
-            {
-                MAPILogoff(session, winHandle, 0, 0);
-                session = IntPtr.Zero;
-            }
-        }
-
-        ~MailApi()
-        {
-            try { Logoff(); }
-            catch (Exception) { }
         }
 
         /// <summary>Starts the inbox walk over and drops pending recipients and attachments.</summary>
