@@ -43,6 +43,17 @@ namespace JotSynchronizer.Tests
             }
         }
 
+        /// <summary>Clicks a button of the window on board, answering Yes to the message boxes of its job.</summary>
+        private static void ClickOnBoard(string handler)
+        {
+            JotDatabase.Reset(0);
+            using (JotSynchronizer form = new JotSynchronizer())
+            {
+                form.Show();
+                Answering(DialogResult.Yes, () => Call(form, handler, null, EventArgs.Empty));
+            }
+        }
+
         private static string InboxMessage(string attachment)
         {
             string message = Path.Combine(JotDatabase.Mailbox, "inbox", "0001");
@@ -141,12 +152,7 @@ namespace JotSynchronizer.Tests
         [Fact]
         public void ScriptBackupWritesEachTablesCreateTable()
         {
-            JotDatabase.Reset(0);
-            using (JotSynchronizer form = new JotSynchronizer())
-            {
-                form.Show();
-                Answering(DialogResult.Yes, () => Call(form, "btnScriptBackup_Click", null, EventArgs.Empty));
-            }
+            ClickOnBoard("btnScriptBackup_Click");
             string script = File.ReadAllText(Path.Combine(JotDatabase.Sync("Log"), "SQLScript_VSL1_" + DateTime.Now.ToString("yyyyMMdd") + ".txt"));
             Assert.Contains("CREATE TABLE [dbo].[TBL_LIB_INF_VESSEL](", script);
             Assert.Contains("[VESSEL_NAME] [varchar](", script);
@@ -157,12 +163,7 @@ namespace JotSynchronizer.Tests
         [Fact]
         public void FullBackupTakesTheVesselsBackupsOnTheConfiguredServer()
         {
-            JotDatabase.Reset(0);
-            using (JotSynchronizer form = new JotSynchronizer())
-            {
-                form.Show();
-                Answering(DialogResult.Yes, () => Call(form, "btnDBfullBackup_Click", null, EventArgs.Empty));
-            }
+            ClickOnBoard("btnDBfullBackup_Click");
             string[] log = File.ReadAllLines(Path.Combine(JotDatabase.Sync("Log"), DateTime.Today.ToString("yyyyMMdd") + ".txt"));
             int vessel = Array.FindIndex(log, line => line.EndsWith(" : VSL1"));
             Assert.EndsWith(" : 127.0.0.1,1433", log[vessel + 1]);
