@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Diagnostics;
 using System.IO;
@@ -32,37 +33,55 @@ namespace JotSynchronizer.Tests
             form.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, args);
         }
 
-        /// <summary>Answers each message box the job shows.</summary>
-        private static void Answering(DialogResult answer, Action job)
+        /// <summary>Answers each message box the job shows, and returns their texts (Mono's message box keeps it in msgbox_text).</summary>
+        private static List<string> Answering(DialogResult answer, Action job)
         {
+            List<string> shown = new List<string>();
             using (System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 200 })
             {
-                timer.Tick += (s, e) => { foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList()) box.DialogResult = answer; };
+                timer.Tick += (s, e) =>
+                {
+                    foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList())
+                    {
+                        shown.Add((string)Field(box, "msgbox_text"));
+                        box.DialogResult = answer;
+                    }
+                };
                 timer.Start();
                 job();
             }
+            return shown;
         }
 
         /// <summary>Clicks a button of the window on board, answering Yes to the message boxes of its job.</summary>
-        private static void ClickOnBoard(string handler)
+        private static List<string> ClickOnBoard(string handler)
         {
             JotDatabase.Reset(0);
             using (JotSynchronizer form = new JotSynchronizer())
             {
                 form.Show();
-                Answering(DialogResult.Yes, () => Call(form, handler, null, EventArgs.Empty));
+                return Answering(DialogResult.Yes, () => Call(form, handler, null, EventArgs.Empty));
             }
         }
 
-        private static string InboxMessage(string attachment)
+        /// <summary>Lets the window's import or export timer reach zero, and returns the countdown it sets again.</summary>
+        private static int TimerRunsOut(JotSynchronizer form, string counter, string tick)
         {
-            string message = Path.Combine(JotDatabase.Mailbox, "inbox", "0001");
+            form.GetType().GetField(counter, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(form, 1);
+            Call(form, tick, null, EventArgs.Empty);
+            return (int)Field(form, counter);
+        }
+
+        private static string InboxMessage(string name, string attachment)
+        {
+            string message = Path.Combine(JotDatabase.Mailbox, "inbox", name);
             Directory.CreateDirectory(Path.Combine(message, "attachments"));
             File.WriteAllText(Path.Combine(message, "subject"), "JOT Update from  JOT");
             File.WriteAllText(Path.Combine(message, "from"), "Office <office@jot.example>");
             File.WriteAllText(Path.Combine(message, "date"), "2026/12/01 10:00");
             File.WriteAllText(Path.Combine(message, "body"), "Please find the latest Jot ERP update attached herewith.");
-            File.WriteAllText(Path.Combine(message, "attachments", attachment), "packet");
+            if (attachment != null)
+                File.WriteAllText(Path.Combine(message, "attachments", attachment), "packet");
             return message;
         }
 
@@ -107,7 +126,8 @@ namespace JotSynchronizer.Tests
         public void ImportTakesPacketsFromAmosConnectAndRemovesThoseImportedBefore()
         {
             JotDatabase.Reset(0);
-            string message = InboxMessage("JOT-VSL1-O20262.RAR");
+            string message = InboxMessage("0001", "JOT-VSL1-O20262.RAR");
+            string withoutPacket = InboxMessage("0002", null);
             File.WriteAllText(Path.Combine(JotDatabase.Sync("Import"), "JOT-VSL1-O20261.RAR"), "packet");
             JotDatabase.PacketStatus("JOT-VSL1-O20261.RAR", 3, 1);
             using (JotSynchronizer form = new JotSynchronizer())
@@ -116,9 +136,36 @@ namespace JotSynchronizer.Tests
                 Call(form, "ImportPacket");
             }
             Assert.False(Directory.Exists(message));
+            Assert.False(Directory.Exists(withoutPacket));
             Assert.True(File.Exists(Path.Combine(JotDatabase.Sync("Import"), "JOT-VSL1-O20262.RAR")));
             Assert.False(File.Exists(Path.Combine(JotDatabase.Sync("Import"), "JOT-VSL1-O20261.RAR")));
             Assert.Single(JotDatabase.Query("SELECT * FROM TBL_DTL_DATA_SYNCH WHERE TABLE_NAME = 'SQL_UPDATE' AND Data_Details LIKE '%EXECUTE_STATUS=1%JOT-VSL1-O20261.RAR%'").Rows);
+        }
+
+        [Fact]
+        public void ImportThatFailsIsLoggedAndCountedDownAgain()
+        {
+            JotDatabase.Reset(0);
+            Directory.Delete(JotDatabase.Sync("Import"));
+            using (JotSynchronizer form = new JotSynchronizer())
+            {
+                form.Show();
+                Assert.Equal(15 * 60, TimerRunsOut(form, "ImportCounter", "timerImport_Tick"));
+            }
+            Assert.Contains(File.ReadAllLines(Path.Combine(JotDatabase.Sync("Log"), DateTime.Today.ToString("yyyyMMdd") + ".txt")), line => line.Contains("Method:ImportPacket - Import failed"));
+        }
+
+        [Fact]
+        public void ExportThatFailsInTheOfficeIsCountedDownAgain()
+        {
+            JotDatabase.Reset(1);
+            JotDatabase.Execute("UPDATE Jot_Synch.dbo.TBL_DTL_SYNC_CONFIGURATION SET ACTIVE_STATUS = 0 WHERE VARIABLE = 'OfficeAppPath'");
+            using (JotSynchronizer form = new JotSynchronizer())
+            {
+                form.Show();
+                Assert.Equal(15 * 60, TimerRunsOut(form, "ExportCounter", "timerExport_Tick"));
+                Assert.Contains("Sending Failed", Text(form, "txtImport"));
+            }
         }
 
         [Fact]
@@ -163,13 +210,16 @@ namespace JotSynchronizer.Tests
         [Fact]
         public void FullBackupTakesTheVesselsBackupsOnTheConfiguredServer()
         {
-            ClickOnBoard("btnDBfullBackup_Click");
+            List<string> shown = ClickOnBoard("btnDBfullBackup_Click");
+            Assert.StartsWith("Jot Ship database backup has failed.", shown.Last());
             string[] log = File.ReadAllLines(Path.Combine(JotDatabase.Sync("Log"), DateTime.Today.ToString("yyyyMMdd") + ".txt"));
             int vessel = Array.FindIndex(log, line => line.EndsWith(" : VSL1"));
             Assert.EndsWith(" : 127.0.0.1,1433", log[vessel + 1]);
             // sqlcmd.exe can't run here: each backup logs its command line with the failure
             Assert.Contains(log, line => line.Contains("-S \"127.0.0.1,1433\" -Q \"BACKUP DATABASE JOTSHIP TO DISK") && line.Contains("Cannot find"));
             Assert.Contains(log, line => line.Contains("-S \"127.0.0.1,1433\" -Q \"BACKUP DATABASE Jot_Synch TO DISK") && line.Contains("Cannot find"));
+            // the password is not on the command line
+            Assert.DoesNotContain(log, line => line.Contains(" -P "));
         }
     }
 }

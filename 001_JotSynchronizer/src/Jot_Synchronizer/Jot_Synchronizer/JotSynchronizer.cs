@@ -296,8 +296,8 @@ namespace JotSynchronizer
                                     string newpath = Path.Combine(AttachmentPath, f.Name);
                                     File.Copy(filepath, newpath, true);
                                     File.Delete(filepath);
-                                    DataTable Vdt = SybeNix.DataHelper.GetVessel_Detail(Convert.ToString(dt.Rows[0]["VESSEL_ID"]));
-                                    string VesssName = Vdt.Rows[0]["VESSEL_NAME"].ToString();
+                                    DataTable Vdt = SybeNix.DataHelper.GetVessel_Detail(dt.Rows.Count > 0 ? Convert.ToString(dt.Rows[0]["VESSEL_ID"]) : null);
+                                    string VesssName = Vdt.Rows.Count > 0 ? Vdt.Rows[0]["VESSEL_NAME"].ToString() : VenID;
                                     string SubAlert = " Missing file received from " + VesssName;
                                     StringBuilder Sqlquery = new StringBuilder();
 
@@ -354,8 +354,10 @@ namespace JotSynchronizer
                 ImportSetTimeInterval();
                 #endregion
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                SybeNix.Utility.WriteLogFile("Method:ImportPacket - Import failed with error message: " + ex.Message, ConfigSettings.SycnLogPath);
+                ImportSetTimeInterval();
                 if (IsManualImport != "1" || IsManualExport != "1")
                 {
                     if (Convert.ToInt32(ConfigurationManager.AppSettings["ISOUTLOOK"]) == 1)
@@ -418,6 +420,7 @@ namespace JotSynchronizer
             catch (Exception ex)
             {
                 txtImport.Text = txtImport.Text + "Sending Failed" + ex.Message;
+                ExportTimerIntervals();
             }
         }
 
@@ -549,6 +552,7 @@ namespace JotSynchronizer
                 System.IO.StreamWriter file = new System.IO.StreamWriter(ConfigSettings.SycnLogPath + "\\SQLScript_" + dt_Vessel.Rows[0]["SHORT_NAME"].ToString() + "_" + System.DateTime.Now.ToString("yyyyMMdd") + ".txt");
                 file.WriteLine(sb);
                 file.Close();
+                _conn.Close();
 
                 MessageBox.Show("Database backup has been taken successfully. \n \n You can find the backup at : \n \n  " + ConfigSettings.SycnLogPath + "\\SQLScript_" + dt_Vessel.Rows[0]["SHORT_NAME"].ToString() + "_" + System.DateTime.Now.ToString("yyyyMMdd") + ".txt \n   \n \n Please contact Jot Support team for further instructions.");
 
@@ -575,9 +579,10 @@ namespace JotSynchronizer
                 string syncfilename = "JotSynch_" + dt_Vessel.Rows[0]["SHORT_NAME"].ToString() + "_" + System.DateTime.Now.ToString("yyyyMMdd") + ".bak";
 
                 SybeNix.Utility.WriteLogFile(dt_Vessel.Rows[0]["SHORT_NAME"].ToString(), ConfigSettings.SycnLogPath);
-                string queryy = "-U sa -P SA_PASSWORD_PLACEHOLDER -S \"" + server.Replace("\"", "") + "\" -Q \"BACKUP DATABASE JOTSHIP TO DISK = N'" + (realpath + filename).Replace("'", "''").Replace("\"", "") + "'\"";
+                string queryy = "-b -U \"" + builder.UserID.Replace("\"", "") + "\" -S \"" + server.Replace("\"", "") + "\" -Q \"BACKUP DATABASE JOTSHIP TO DISK = N'" + (realpath + filename).Replace("'", "''").Replace("\"", "") + "'\"";
 
                 SybeNix.Utility.WriteLogFile(splitserver[0], ConfigSettings.SycnLogPath);
+                bool backupFailed = false;
 
                 try
                 {
@@ -588,14 +593,18 @@ namespace JotSynchronizer
                         ps.UseShellExecute = false;
                         ps.RedirectStandardError = true;
                         ps.RedirectStandardOutput = true;
+                        ps.EnvironmentVariables["SQLCMDPASSWORD"] = builder.Password;
                         Process P = Process.Start(ps);
                         P.WaitForExit();
+                        if (P.ExitCode != 0)
+                            throw new Exception("sqlcmd failed: " + P.StandardOutput.ReadToEnd());
 
                         SybeNix.SynchronizerZip.AddToZip(realpath, destinationfilename, filename, true);
                     }
                 }
                 catch (Exception ex)
                 {
+                    backupFailed = true;
                     SybeNix.Utility.WriteLogFile((ex.Message), ConfigSettings.SycnLogPath);
                 }
                 finally
@@ -605,7 +614,7 @@ namespace JotSynchronizer
 
                 try
                 {
-                    string queryy2 = "-U sa -P SA_PASSWORD_PLACEHOLDER -S \"" + server.Replace("\"", "") + "\" -Q \"BACKUP DATABASE Jot_Synch TO DISK = N'" + (realpath + syncfilename).Replace("'", "''").Replace("\"", "") + "'\"";
+                    string queryy2 = "-b -U \"" + builder.UserID.Replace("\"", "") + "\" -S \"" + server.Replace("\"", "") + "\" -Q \"BACKUP DATABASE Jot_Synch TO DISK = N'" + (realpath + syncfilename).Replace("'", "''").Replace("\"", "") + "'\"";
                     {
                         SybeNix.Utility.WriteLogFile("", ConfigSettings.SycnLogPath);
                         ProcessStartInfo ps = new ProcessStartInfo("sqlcmd.exe", queryy2);
@@ -613,8 +622,11 @@ namespace JotSynchronizer
                         ps.UseShellExecute = false;
                         ps.RedirectStandardError = true;
                         ps.RedirectStandardOutput = true;
+                        ps.EnvironmentVariables["SQLCMDPASSWORD"] = builder.Password;
                         Process P = Process.Start(ps);
                         P.WaitForExit();
+                        if (P.ExitCode != 0)
+                            throw new Exception("sqlcmd failed: " + P.StandardOutput.ReadToEnd());
 
                         SybeNix.SynchronizerZip.AddToZip(realpath, syncsourcename, syncfilename, true);
                     }
@@ -622,6 +634,7 @@ namespace JotSynchronizer
                 }
                 catch (Exception ex)
                 {
+                    backupFailed = true;
                     SybeNix.Utility.WriteLogFile((ex.Message), ConfigSettings.SycnLogPath);
                 }
                 finally
@@ -629,7 +642,10 @@ namespace JotSynchronizer
                     File.Delete(realpath + syncfilename);
                 }
 
-                MessageBox.Show("Jot Ship database backup has been taken successfully. \n \n You can find the backup at : \n \n  " + realpath + filename.Replace(".bak", ".rar") + " \n  " + realpath + syncfilename.Replace(".bak", ".rar") + " \n \n Please contact Jot Support team for further instructions.");
+                if (backupFailed)
+                    MessageBox.Show("Jot Ship database backup has failed. \n \n Please find the error in the log folder : \n \n  " + ConfigSettings.SycnLogPath + " \n \n Please contact Jot Support team for further instructions.");
+                else
+                    MessageBox.Show("Jot Ship database backup has been taken successfully. \n \n You can find the backup at : \n \n  " + realpath + filename.Replace(".bak", ".rar") + " \n  " + realpath + syncfilename.Replace(".bak", ".rar") + " \n \n Please contact Jot Support team for further instructions.");
             }
         }
 
