@@ -194,6 +194,7 @@ namespace SybeNix
                                     if (CheckforDataResultFiles(FilePath, packet_name) != 0)
                                     {
                                         PacketAttachments.Add(packet_name + ".RAR");
+                                        PacketDataIDs.Add(packet_name, DataPacketIds);
                                         SentFiles.Append(packet_name + ".RAR" + Environment.NewLine);
 
                                         IsNewPacket = false;
@@ -569,6 +570,7 @@ namespace SybeNix
                                         filePath = DataHelper.Get_PacketNamebasedonVesselAndCompany(ref PacktId, VslShortCode, Convert.ToInt32(VslID), SyncPackCompName);
                                         using (File.Create(Path.Combine(FilePath, filePath) + ".txt")) { };
                                         DataPacketIds = new StringBuilder();
+                                        IsNewPacket = true;
 
                                         CreateZipFile(FilePath, FilePath, filePath);
                                         SynchronizerZip.AddToZip(FilePath, filePath, attachmentFilePath);
@@ -667,10 +669,11 @@ namespace SybeNix
                                     {
                                         string ErrorBody = "";
                                         string attachesntRole = dtFolderCode.Select(" VARIABLE='" + dr["Data_Details"].ToString().Split('_')[0] + "_'")[0]["VARIABLE_VALUE"].ToString();
+                                        PacketAttachments_Mail.Clear();
                                         PacketAttachments_Mail.Add(dr["Data_Details"].ToString());
                                         VslShortCode = Vesselinfo.Rows[0]["SHORT_NAME"].ToString();
                                         string vesselname = Vesselinfo.Rows[0]["VESSEL_NAME"].ToString();
-                                        filePath = filePath + dr["Data_Details"].ToString();
+                                        filePath2 = filePath + dr["Data_Details"].ToString();
                                         ErrorBody = "Dear Support team,<br/><br/>Jot Synchronizer failed to send an ATTACHMENT to relevant vessel. PLease followup with this failure, with following details:" + "<br/>" + "Client Name: " + Clint_Name + "<br/>" + "Vessel: " + vesselname + "<br/>" + "File Name/Path: " + Path.Combine(attachesntRole, dr["Data_Details"].ToString()) + "<br/>" + "File Size: " + transferFileFinfo.Length / 1024 + "<br/>" + "Max File Size allowed: " + MaxSingleFileSize + "<br/><br/>";
 
                                         if (!DataHelper.Check_File_Data_sync(PacketAttachments_Mail))
@@ -699,7 +702,7 @@ namespace SybeNix
                                                 if (datasyncid == dr["ID"].ToString())
                                                 {
                                                     id.Replace(datasyncid.ToString(), "");
-                                                    DataPacketIds.Replace(datasyncid.ToString() + ",", "");
+                                                    DataPacketIds.Insert(0, ",").Replace("," + datasyncid.ToString() + ",", ",").Remove(0, 1);
                                                     Utility.WriteLogFile("Attachment packet prepration failed because of Size " + transferFileFinfo.Length / 1024, LogFilePath);
                                                 }
                                             }

@@ -76,7 +76,7 @@ namespace SybeNix
                 // Create Bat File
                 writer.WriteLine("c:");
                 writer.WriteLine("cd\\");
-                writer.WriteLine("cd " + path);
+                writer.WriteLine("cd /d " + path);
                 writer.WriteLine("C:\\WINDOWS\\RAR.EXE a " + s[0] + ".RAR " + filename + ".txt");
                 writer.Close();
                 Process p1 = new System.Diagnostics.Process();
@@ -112,7 +112,7 @@ namespace SybeNix
                 // Create Bat File
                 writer.WriteLine("c:");
                 writer.WriteLine("cd\\");
-                writer.WriteLine("cd " + path);
+                writer.WriteLine("cd /d " + path);
 
                 writer.WriteLine("rar a -ep " + Src + ".rar   \"" + filename + "\"");
                 writer.Close();
@@ -149,7 +149,7 @@ namespace SybeNix
                 // Create Bat File
                 writer.WriteLine("c:");
                 writer.WriteLine("cd\\");
-                writer.WriteLine("cd " + path);
+                writer.WriteLine("cd /d " + path);
 
                 writer.WriteLine("rar a -ep \"" + Src + ".rar\"  \"" + filename + "\"");
                 writer.Close();
@@ -190,8 +190,8 @@ namespace SybeNix
                 // Create Bat File
                 writer.WriteLine(Drive1[0].ToString() + ":");
                 writer.WriteLine("cd\\");
-                writer.WriteLine("cd " + path);
-                writer.WriteLine("rar e -y -PYOUR_ARCHIVE_PASSWORD " + filename);
+                writer.WriteLine("cd /d " + path);
+                writer.WriteLine("rar e -y -PYOUR_ARCHIVE_PASSWORD \"" + filename + "\"");
                 writer.Close();
                 Process p1 = new System.Diagnostics.Process();
                 p1.EnableRaisingEvents = false;
@@ -227,8 +227,8 @@ namespace SybeNix
                 // Create Bat File
                 writer.WriteLine(Drive1[0].ToString() + ":");
                 writer.WriteLine("cd\\");
-                writer.WriteLine("cd " + path);
-                writer.WriteLine("rar e -y  " + filename);
+                writer.WriteLine("cd /d " + path);
+                writer.WriteLine("rar e -y  \"" + filename + "\"");
                 writer.Close();
                 Process p1 = new System.Diagnostics.Process();
                 p1.EnableRaisingEvents = false;
@@ -262,8 +262,8 @@ namespace SybeNix
                 // Create Bat File
                 writer.WriteLine("c:");
                 writer.WriteLine("cd\\");
-                writer.WriteLine("cd " + path);
-                writer.WriteLine("\"C:\\Program Files\\Winmail Opener\\wmopener.exe\" " + path + filename + "  " + path);
+                writer.WriteLine("cd /d " + path);
+                writer.WriteLine("\"C:\\Program Files\\Winmail Opener\\wmopener.exe\" \"" + path + filename + "\"  \"" + path.TrimEnd('\\') + "\"");
                 writer.Close();
                 System.Diagnostics.Process p1 = new System.Diagnostics.Process();
                 p1.EnableRaisingEvents = true;

@@ -157,9 +157,10 @@ namespace SybeNix
         {
             string _Connection = "";
             DataTable dtcompany = Get_Company();
-            if (dtcompany.Rows.Count > 0)
+            DataRow[] company = dtcompany.Select("Comapny_ID=" + Company_ID);
+            if (company.Length > 0)
             {
-                _Connection = dtcompany.Rows[0]["CLIENT_DB_NAME"].ToString();
+                _Connection = company[0]["CLIENT_DB_NAME"].ToString();
             }
 
             string sql = @"SELECT DISTINCT TBL_LIB_INF_VESSEL.ID,TBL_LIB_INF_VESSEL.SHORT_NAME,TBL_LIB_INF_COMPANY.SHORT_NAME AS COMPANY_SHORT_NAME,SYNC.DataBase_Connection ,SYNC.Comapny_ID ,EMAIL_ID1,EMAIL_ENABLED
@@ -525,7 +526,7 @@ namespace SybeNix
                     PacketName_DataIDs_New.Clear();
                 }
             }
-            catch (Exception) { }
+            catch (Exception) { throw; }
         }
 
         public static void MoveRecordsToArchiveTable(string WhereCondition)

@@ -88,6 +88,7 @@ namespace SybeNix
             Folders oFolder = inboxFolder.Folders;
             MAPIFolder MovedFolder = null;
             Items newEmailItems = null;
+            bool saveFailed = false;
             try
             {
                 foreach (object collectionItem in inboxItems)
@@ -130,6 +131,7 @@ namespace SybeNix
                                 }
                                 catch (System.Exception ex)
                                 {
+                                    saveFailed = true;
                                     Utility.WriteLogFile("Failed while saving packet in Import folder", LogFilePath);
 
                                 }
@@ -141,7 +143,7 @@ namespace SybeNix
                         Utility.WriteLogFile("Failing at level 2", LogFilePath);
 
                     }
-                    if (MovedFolder != null)
+                    if (MovedFolder != null && !saveFailed)
                     {
                         MailItem detachment1 = null;
                         while (MovedFolder.Items.Count > 0)
@@ -408,6 +410,7 @@ namespace SybeNix
                             receiveddate = newEnvelop.date.ToString();
 
                             MailAttach[] attachInfo = null;
+                            isFileAttached = false;
                             if (email_subject.Trim().ToUpper().Contains("JOT UPDATE FROM"))
                             {
                                 email_body = MailApi.Read(newEnvelop.id, out attachInfo);
@@ -447,7 +450,7 @@ namespace SybeNix
                         }
 
                         //if email_subject containts "jot update from" delete the email
-                        if (email_subject.Trim().ToUpper().Contains("JOT UPDATE FROM"))
+                        if (emailFound && email_subject.Trim().ToUpper().Contains("JOT UPDATE FROM"))
                         {
                             Utility.WriteLogFile("Internal Email Id " + newEnvelop.id, LogFilePath);
                             MailApi.Delete(newEnvelop.id);
@@ -456,7 +459,7 @@ namespace SybeNix
 
                     catch (System.Exception ex)
                     {
-                        emailFound = true;
+                        emailFound = !String.IsNullOrEmpty(newEnvelop.id);
                         Utility.WriteLogFile(DateTime.Now.ToString() + " ---  " + ex.Message, LogFilePath);
                     }
 

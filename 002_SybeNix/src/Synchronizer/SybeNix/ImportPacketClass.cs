@@ -69,7 +69,7 @@ namespace SybeNix
                     }
                     catch (Exception ex)
                     {
-                        OutPutFileList.Append(ex.InnerException);
+                        OutPutFileList.Append(ex.InnerException ?? ex);
                     }
                 }
 
@@ -533,7 +533,7 @@ namespace SybeNix
                 {
                     DataHelper.Update_Error_Log_From_office(tableName, pk_Filed_Nname, pk_Filed_Value, fieldNameValues, Vessel_ID, ists, Message_ErrorLog.Replace("'", ""), Company_ID, Packet_Name);
                 }
-                Utility.WriteLogFile(ex.InnerException.ToString(), SynchImport.LogFilePath);
+                Utility.WriteLogFile((ex.InnerException ?? ex).ToString(), SynchImport.LogFilePath);
             }
         }
 
@@ -711,7 +711,7 @@ namespace SybeNix
                                 tsw.WriteLine(Drive[0].ToString()+":");
                                 tsw.WriteLine("cd\\");
 
-                                tsw.WriteLine("cd " + row["App_Path"].ToString()+"\\"+row["Ship_Path"].ToString());
+                                tsw.WriteLine("cd /d " + row["App_Path"].ToString()+"\\"+row["Ship_Path"].ToString());
                                 tsw.WriteLine("unrar x -r " + filename[0] + ".part1." + filename[2] + " -o+");
                                   tsw.Close();
 
@@ -745,6 +745,7 @@ namespace SybeNix
                                 
                                 catch (Exception ex)
                                 {
+                                    Utility.WriteLogFile(ex.Message, SynchImport.LogFilePath);
                                 } finally{
                                      if (File.Exists(batchFileToExecute)) File.Delete(batchFileToExecute);
                                     }
@@ -782,7 +783,7 @@ namespace SybeNix
                                 tsw.WriteLine(Drive[0].ToString()+":");
                                 tsw.WriteLine("cd\\");
 
-                                tsw.WriteLine("cd " +  row["Ship_Path"].ToString());
+                                tsw.WriteLine("cd /d " +  row["Ship_Path"].ToString());
                                tsw.WriteLine("unrar x -r -o+ " + strAttachmentFileName);
 
                                   tsw.Close();
@@ -810,6 +811,7 @@ namespace SybeNix
                                 
                                 catch (Exception ex)
                                 {
+                                    Utility.WriteLogFile(ex.Message, SynchImport.LogFilePath);
                                 }finally{
                                      if (File.Exists(batchFileToExecute)) File.Delete(batchFileToExecute);
                                     }
