@@ -296,7 +296,7 @@ namespace JotSynchronizer
                                     string newpath = Path.Combine(AttachmentPath, f.Name);
                                     File.Copy(filepath, newpath, true);
                                     File.Delete(filepath);
-                                    DataTable Vdt = SybeNix.DataHelper.GetVessel_Detail(dt.Rows.Count > 0 ? Convert.ToString(dt.Rows[0]["VESSEL_ID"]) : null);
+                                    DataTable Vdt = dt.Rows.Count > 0 ? SybeNix.DataHelper.GetVessel_Detail(Convert.ToString(dt.Rows[0]["VESSEL_ID"])) : new DataTable();
                                     string VesssName = Vdt.Rows.Count > 0 ? Vdt.Rows[0]["VESSEL_NAME"].ToString() : VenID;
                                     string SubAlert = " Missing file received from " + VesssName;
                                     StringBuilder Sqlquery = new StringBuilder();
